@@ -136,7 +136,7 @@ namespace QuasaRio.Utility.Filters
                         // An empty, non-JSON body falls back to the system-error text.
                         json = string.IsNullOrEmpty(json) ? "系统异常" : json;
                         context.Response.ContentType = "application/json; charset=UTF-8";
-                        byte[] errorReponse = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(ReponseHelper.Create(tkey, (ReponseStatusEnum)code, json)));
+                        byte[] errorReponse = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(ReponseHelper.Create(tkey, (ResponseStatusEnum)code, json)));
                         // The body was replaced, so the length must match the new bytes and not
                         // what the next component wrote.
                         context.Response.ContentLength = errorReponse.Length;
@@ -166,16 +166,16 @@ namespace QuasaRio.Utility.Filters
                         if (messageFormatterOptions.InterceptException)
                         {
                             context.Response.StatusCode = 200;
-                            response = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(ReponseHelper.Create(business.data, (ReponseStatusEnum)business.status, business.Message)));
+                            response = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(ReponseHelper.Create(business.ErrData, (ResponseStatusEnum)business.StatusCode, business.Message)));
                         }
                         else
                         {
                             // Without a positive statusCode the response stays 500.
-                            if (business.statusCode > 0)
+                            if (business.StatusCode > 0)
                             {
-                                context.Response.StatusCode = business.statusCode;
+                                context.Response.StatusCode = business.StatusCode;
                             }
-                            response = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(ReponseHelper.Create(business.data, (ReponseStatusEnum)business.status, business.Message)));
+                            response = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(ReponseHelper.Create(business.ErrData, (ResponseStatusEnum)business.StatusCode, business.Message)));
                         }
                     }
                     else
@@ -183,7 +183,7 @@ namespace QuasaRio.Utility.Filters
                         
                         // Non-business exceptions expose only their message under the system-error
                         // status.
-                        response = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(ReponseHelper.Create(ReponseStatusEnum.系统异常, ex.Message)));
+                        response = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(ReponseHelper.Create(ResponseStatusEnum.系统异常, ex.Message)));
                         if (messageFormatterOptions.InterceptException)
                         {
                             context.Response.StatusCode = 200;

@@ -168,7 +168,7 @@ namespace QuasaRio.Utility.Middleware
             if (ex is BusinessException)
             {
                 var bEx = (BusinessException)ex;
-                json = JsonConvert.SerializeObject(ReponseHelper.Create(bEx.data, (ResponseStatusEnum)bEx.status, bEx.Message));
+                json = JsonConvert.SerializeObject(ReponseHelper.Create(bEx.ErrData, (ResponseStatusEnum)bEx.StatusCode, bEx.Message));
             }
             else
             {
