@@ -36,7 +36,7 @@ namespace QuasaRio.Utility
             FileStream fs = new FileStream(strFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
             try
             {
-                string strFname = strFileName.Substring(strFileName.LastIndexOf("\\") + 1);
+                string strFname = Path.GetFileName(strFileName);
                 byte[] words = new byte[0x2800];
                 fs.Position = nStartPos;
                 int nTotalSize = 0;

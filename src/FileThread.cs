@@ -41,7 +41,7 @@ namespace QuasaRio.Utility
             int num2;
             using (FileStream stream = new FileStream(this.strFileName, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
-                string fileName = this.strFileName.Substring(this.strFileName.LastIndexOf(@"\") + 1);
+                string fileName = Path.GetFileName(this.strFileName);
                 byte[] buffer = new byte[0x2800];
                 stream.Position = this.nStartPos;
                 int readBytes = 0;

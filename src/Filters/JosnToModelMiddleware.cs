@@ -56,7 +56,7 @@ namespace QuasaRio.Utility.Filters
                 //只记录Json格式同时没有报错的结果
                 if (context.Response.ContentType != null && context.Response.ContentType.Contains("application/json"))
                 {
-                    string Dir = Path.GetDirectoryName(this.GetType().Assembly.Location) + "\\";
+                    string Dir = Path.GetDirectoryName(this.GetType().Assembly.Location) + Path.DirectorySeparatorChar;
                     if (!Directory.Exists(Dir + "ModelFile"))
                     {
                         Directory.CreateDirectory(Dir + "ModelFile");
@@ -74,8 +74,8 @@ namespace QuasaRio.Utility.Filters
                     {
                         Name = Names[Names.Length - 2] + "_" + Names[Names.Length - 1] + ".cs";
                     }
-                    var fileContent = JsonToModel.JsonToClassContent(Name, ClassName + ".ViewModel", responseBodyContent);
-                    File.WriteAllText(Dir + "ModelFile\\" + Name, fileContent);
+                    var fileContent = JsonToModel.JsonToClassContent(Path.GetFileNameWithoutExtension(Name), ClassName + ".ViewModel", responseBodyContent);
+                    File.WriteAllText(Path.Combine(Dir + "ModelFile", Path.GetFileName(Name)), fileContent);
                 }
                 else
                 {
@@ -97,13 +97,13 @@ namespace QuasaRio.Utility.Filters
         /// <returns></returns>
         private string GetFile()
         {
-            string Dir = Path.GetDirectoryName(this.GetType().Assembly.Location) + "\\";
+            string Dir = Path.GetDirectoryName(this.GetType().Assembly.Location) + Path.DirectorySeparatorChar;
             if (!Directory.Exists(Dir + "ModelFile"))
             {
                 Directory.CreateDirectory(Dir + "ModelFile");
             }
 
-            string ZipName = Dir + "\\ModelFile.zip";
+            string ZipName = Dir + "ModelFile.zip";
             string[] FileNames = Directory.GetFiles(Dir + "ModelFile");
             using (var cmp = new FileStream(ZipName, FileMode.OpenOrCreate, FileAccess.ReadWrite))
             {

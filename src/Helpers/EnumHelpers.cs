@@ -36,7 +36,7 @@ namespace QuasaRio.Utility.Helpers
             var EnumAssemblyName = "EnumAssemblyName";
             if (string.IsNullOrEmpty(enumtypename))
             {
-                new BusinessException("枚举名称不能为空", 0);
+                throw new BusinessException("枚举名称不能为空", 0);
             }
             //配置文件中定义的枚举目录，通过文件流获取配置
             var assembly = Assembly.LoadFile(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "//" + ConfigurationRead.GetAppSettings($"AppSettings:{EnumAssemblyName}") + ".dll");
@@ -74,7 +74,7 @@ namespace QuasaRio.Utility.Helpers
         {
             if (string.IsNullOrEmpty(enumtypename))
             {
-                new BusinessException("枚举名称不能为空", 0);
+                throw new BusinessException("枚举名称不能为空", 0);
             }
             //配置文件中定义的枚举目录，通过文件流获取配置
             var assembly = Assembly.LoadFile(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "//" + ConfigurationRead.GetAppSettings($"AppSettings:{EnumAssemblyName}") + ".dll");

@@ -23,9 +23,7 @@ namespace QuasaRio.Utility.Helpers
             // root array's first item, then the root. Only the first element of any array is
             // looked at.
             var jt = JToken.Parse(json);
-            // Value<JToken>("data") is only valid on an object root; for an array root it throws
-            // instead of reaching the array branch.
-            var data = jt.Value<JToken>("data");
+            var data = jt.Type == JTokenType.Object ? jt.Value<JToken>("data") : null;
             JObject jsonObj = null;
             if (data != null)
             {
