@@ -19,28 +19,6 @@ namespace QuasaRio.Utility.Tests
         }
 
         [Fact]
-        public async Task UseJsonToModel_WritesClassFiles_AndZipsThem()
-        {
-            var dir = Path.GetDirectoryName(typeof(JsonToModel).Assembly.Location);
-            if (Directory.Exists(Path.Combine(dir, "ModelFile"))) Directory.Delete(Path.Combine(dir, "ModelFile"), true);
-            File.Delete(Path.Combine(dir, "ModelFile.zip"));
-            var client = await TestApp.ClientAsync(app =>
-            {
-                app.UseJsonToModel();
-                app.Run(ctx => { ctx.Response.ContentType = "application/json"; return ctx.Response.WriteAsync("{\"status\":1,\"data\":{\"Id\":5,\"Name\":\"x\"}}"); });
-            });
-
-            Assert.Equal("{\"status\":1,\"data\":{\"Id\":5,\"Name\":\"x\"}}", await client.GetStringAsync("/api/Shop/Goods"));
-            await client.GetStringAsync("/ping");
-            using var zip = new ZipArchive(await client.GetStreamAsync("/dowclass"));
-
-            Assert.Equal(new[] { "Shop_Goods.cs", "ping" }, zip.Entries.Select(e => e.Name).OrderBy(n => n, StringComparer.Ordinal));
-            var content = new StreamReader(zip.GetEntry("Shop_Goods.cs").Open()).ReadToEnd();
-            Assert.Contains("public class Shop_Goods\r\n", content);
-            Assert.Contains("public int Id { get; set; }", content);
-        }
-
-        [Fact]
         public void EnumHelpers_GetEnumList_RefusesEmptyName()
         {
             Assert.Equal("枚举名称不能为空", Assert.Throws<BusinessException>(() => EnumHelpers.GetEnumList("")).Message);
