@@ -3,7 +3,7 @@ using System;
 namespace QuasaRio.Utility
 {
     /// <summary>
-    /// 雪花ID：41位毫秒时间、10位机器号、12位序号
+    /// 雪花ID：41位毫秒时间、10位机器号（单机为0）、12位序号
     /// </summary>
     public class Snowflake
     {
@@ -12,15 +12,13 @@ namespace QuasaRio.Utility
         private const int SequenceBits = 12;
         private const long SequenceMask = (1L << SequenceBits) - 1;
 
-        private static readonly Snowflake instance = new Snowflake(0);
+        private static readonly Snowflake instance = new Snowflake();
         private readonly object locker = new object();
-        private readonly long workerId;
         private long lastTimestamp = -1;
         private long sequence;
 
-        private Snowflake(long workerId)
+        private Snowflake()
         {
-            this.workerId = workerId & ((1L << WorkerBits) - 1);
         }
 
         /// <summary>
@@ -56,7 +54,7 @@ namespace QuasaRio.Utility
                     sequence = 0;
                 }
                 lastTimestamp = timestamp;
-                return ((timestamp - Epoch) << (WorkerBits + SequenceBits)) | (workerId << SequenceBits) | sequence;
+                return ((timestamp - Epoch) << (WorkerBits + SequenceBits)) | sequence;
             }
         }
     }
