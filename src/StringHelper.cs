@@ -106,13 +106,12 @@ namespace QuasaRio.Utility
         /// <returns></returns>
         public static decimal ToDecimalFor4to5(this object value, decimal defaultValue = 0)
         {
-            if (value != null)
+            if (value != null && decimal.TryParse(value.ToSafeString(), out decimal rs))
             {
-                decimal.TryParse(value.ToSafeString(), out defaultValue);
+                defaultValue = rs;
             }
 
-            // TryParse writes 0 to defaultValue on failure, so a value that does not parse gives
-            // 0, not the caller's default. Example: 2.345 becomes 2.35 and -2.345 becomes -2.35.
+            // Example: 2.345 becomes 2.35 and -2.345 becomes -2.35.
             return defaultValue != 0 ? Math.Round(defaultValue, 2, MidpointRounding.AwayFromZero) : 0;
         }
 

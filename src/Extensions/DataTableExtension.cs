@@ -140,7 +140,7 @@ namespace QuasaRio.Utility.Extensions
             DataTable table = new DataTable();
             foreach (PropertyInfo propInfo in propertyInfos)
             {
-                table.Columns.Add(propInfo.Name, propInfo.PropertyType);
+                table.Columns.Add(propInfo.Name, Nullable.GetUnderlyingType(propInfo.PropertyType) ?? propInfo.PropertyType);
 
             }
             DataRow dr;

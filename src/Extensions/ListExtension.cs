@@ -22,9 +22,7 @@ namespace QuasaRio.Utility.Extensions {
     public static IOrderedQueryable<T> OrderBy<T>(this IQueryable<T> q, string condition) {
       // Each comma-separated part must be "Property direction" with one space, e.g. "Name asc,Age
       // desc"; a part with no direction throws on condtion[1].
-      string[] conditions = condition.Split(",");
-      // Split always returns at least one element, so this early return is never taken; an empty
-      // condition fails on the direction lookup instead.
+      string[] conditions = condition.Split(",", StringSplitOptions.RemoveEmptyEntries);
       if (conditions.Length == 0) return (IOrderedQueryable<T>)q;
 
       IOrderedQueryable<T> Result = null;

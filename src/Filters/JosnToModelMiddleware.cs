@@ -105,7 +105,7 @@ namespace QuasaRio.Utility.Filters
 
             string ZipName = Dir + "ModelFile.zip";
             string[] FileNames = Directory.GetFiles(Dir + "ModelFile");
-            using (var cmp = new FileStream(ZipName, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+            using (var cmp = new FileStream(ZipName, FileMode.Create, FileAccess.ReadWrite))
             {
                 using (var writer = WriterFactory.Open(cmp, ArchiveType.Zip, CompressionType.Deflate))
                 {

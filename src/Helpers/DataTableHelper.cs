@@ -138,7 +138,7 @@ namespace QuasaRio.Utility.Helpers
             DataTable dt = new DataTable();
             foreach (PropertyInfo pi in propertys)
             {
-                dt.Columns.Add(pi.Name, pi.PropertyType);
+                dt.Columns.Add(pi.Name, Nullable.GetUnderlyingType(pi.PropertyType) ?? pi.PropertyType);
             }
 
             foreach (T t in list)

@@ -53,6 +53,7 @@ namespace QuasaRio.Utility.Tests
 
             Assert.Equal(new[] { "a1", "b5", "b2" }, people.OrderBy("Name asc,Age desc").Select(p => p.Name + p.Age));
             Assert.Equal(new[] { 5, 2, 1 }, people.OrderBy("Age DESC").Select(p => p.Age));
+            Assert.Equal(new[] { 2, 1, 5 }, people.OrderBy("").Select(p => p.Age));
             Assert.Equal(new[] { "a" }, people.OrderBy("Name asc").Pageing(1, 1, out int total).Select(p => p.Name));
             Assert.Equal(3, total);
             Assert.Equal(new[] { 21, 22, 23, 24, 25 }, Enumerable.Range(1, 25).Pageing(3, 10, out total));

@@ -101,6 +101,7 @@ namespace QuasaRio.Utility.Tests
         {
             public int Id { get; set; }
             public int? Count { get; set; }
+            public DateTime? Paid { get; set; }
         }
 
         static readonly List<Row> Rows = new()
@@ -108,6 +109,8 @@ namespace QuasaRio.Utility.Tests
             new Row { Id = 1, Name = "a", State = 2, Created = new DateTime(2020, 1, 1) },
             new Row { Id = 2, Name = "b", State = 9 },
         };
+
+        static readonly List<Counted> CountedRows = new() { new Counted { Id = 1, Count = 3, Paid = new DateTime(2020, 1, 2) }, new Counted { Id = 2 } };
 
         static DataTable Numbers(int count)
         {
@@ -122,6 +125,7 @@ namespace QuasaRio.Utility.Tests
         {
             var table = DataTableExtension.ListToTable(Rows);
             Assert.Equal(DBNull.Value, table.Rows[1]["Created"]);
+            Assert.Equal(new object[] { 1, 3, new DateTime(2020, 1, 2), 2, DBNull.Value, DBNull.Value }, DataTableExtension.ListToTable(CountedRows).Rows.Cast<DataRow>().SelectMany(r => r.ItemArray));
 
             Assert.Equal(new[] { "Id", "Name" }, DataTableExtension.ToDynamicList(table, false, "Id", "Name")[0].Keys);
             Assert.Equal(new[] { "Id", "Name", "State" }, DataTableExtension.ToDynamicList(table, true, "Created")[0].Keys);
@@ -133,7 +137,7 @@ namespace QuasaRio.Utility.Tests
             Assert.Equal(JsonConvert.SerializeObject(new[] { Rows[0], new Row { Id = 2, Name = "b", State = 9 } }), JsonConvert.SerializeObject(list));
             Assert.Equal("ID", table.Columns[0].ColumnName);
             var counted = DataTableExtension.ToDataTable(new[] { new { p_id = 1, p_count = (int?)3 }, new { p_id = 2, p_count = (int?)null } }).TableToList<Counted>("P_");
-            Assert.Equal("[{\"Id\":1,\"Count\":3},{\"Id\":2,\"Count\":null}]", JsonConvert.SerializeObject(counted));
+            Assert.Equal("[{\"Id\":1,\"Count\":3,\"Paid\":null},{\"Id\":2,\"Count\":null,\"Paid\":null}]", JsonConvert.SerializeObject(counted));
             Assert.Equal(new[] { 10, 10, 5 }, DataTableExtension.SplitDataTable(Numbers(25), 10).Tables.Cast<DataTable>().Select(t => t.Rows.Count));
             Assert.Equal(new[] { 20, 21, 22, 23, 24 }, DataTableExtension.SplitDataTable(Numbers(25), 10).Tables[2].Rows.Cast<DataRow>().Select(r => (int)r["N"]));
         }
@@ -143,6 +147,7 @@ namespace QuasaRio.Utility.Tests
         {
             var table = DataTableHelper.ListToTable(Rows);
             Assert.Equal(DBNull.Value, table.Rows[1]["Created"]);
+            Assert.Equal(new object[] { 1, 3, new DateTime(2020, 1, 2), 2, DBNull.Value, DBNull.Value }, DataTableHelper.ListToTable(CountedRows).Rows.Cast<DataRow>().SelectMany(r => r.ItemArray));
 
             Assert.Equal(new[] { "Id" }, ((IDictionary<string, object>)DataTableHelper.ToDynamicList(table, false, "Id")[0]).Keys);
             var mapped = DataTableHelper.ToDynamicList(table, true, new[] { "Created" }, new Dictionary<string, Type> { { "State", typeof(OrderState) } });
@@ -167,7 +172,7 @@ namespace QuasaRio.Utility.Tests
             Assert.Equal((1.5m, 2m), ("1.5".ToDecimal(), "y".ToDecimal(2)));
             Assert.Equal(new DateTime(2020, 1, 2), "2020-01-02".ToDateTime());
             Assert.Equal(new DateTime(2000, 1, 1), "bad".ToDateTime(new DateTime(2000, 1, 1)));
-            Assert.Equal((2.35m, -2.35m, 0m), (2.345m.ToDecimalFor4to5(), "-2.345".ToDecimalFor4to5(), "abc".ToDecimalFor4to5(9)));
+            Assert.Equal((2.35m, -2.35m, 5m), (2.345m.ToDecimalFor4to5(), "-2.345".ToDecimalFor4to5(), "abc".ToDecimalFor4to5(5)));
 
             Assert.Equal(("abc", "ab"), ("abcdef".SubString(3), "ab".SubString(3)));
             Assert.Equal(("abcd...", "abc", "中文…"), ("abcdef".StrCut(5, "..."), "abc".StrCut(5, "..."), "中文字".StrCut(5, "…")));

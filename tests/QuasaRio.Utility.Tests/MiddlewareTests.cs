@@ -174,20 +174,29 @@ namespace QuasaRio.Utility.Tests
             var dir = Path.GetDirectoryName(typeof(JsonToModel).Assembly.Location);
             if (Directory.Exists(Path.Combine(dir, "ModelFile"))) Directory.Delete(Path.Combine(dir, "ModelFile"), true);
             File.Delete(Path.Combine(dir, "ModelFile.zip"));
+            var data = "{\"Id\":5,\"Name\":\"x\",\"A\":1,\"B\":2,\"C\":3,\"D\":4,\"E\":5,\"F\":6,\"G\":7}";
             var client = await TestApp.ClientAsync(app =>
             {
                 app.UseJsonToModel();
-                app.Run(ctx => { ctx.Response.ContentType = "application/json"; return ctx.Response.WriteAsync("{\"status\":1,\"data\":{\"Id\":5,\"Name\":\"x\"}}"); });
+                app.Run(ctx => { ctx.Response.ContentType = "application/json"; return ctx.Response.WriteAsync("{\"status\":1,\"data\":" + data + "}"); });
             });
 
-            Assert.Equal("{\"status\":1,\"data\":{\"Id\":5,\"Name\":\"x\"}}", await client.GetStringAsync("/api/Shop/Goods"));
+            Assert.Equal("{\"status\":1,\"data\":" + data + "}", await client.GetStringAsync("/api/Shop/Goods"));
             await client.GetStringAsync("/ping");
-            using var zip = new ZipArchive(await client.GetStreamAsync("/dowclass"));
+            using (var zip = new ZipArchive(await client.GetStreamAsync("/dowclass")))
+            {
+                Assert.Equal(new[] { "Shop_Goods.cs", "ping" }, zip.Entries.Select(e => e.Name).OrderBy(n => n, StringComparer.Ordinal));
+                var content = new StreamReader(zip.GetEntry("Shop_Goods.cs").Open()).ReadToEnd();
+                Assert.Contains("public class Shop_Goods\r\n", content);
+                Assert.Contains("public int G { get; set; }", content);
+            }
 
-            Assert.Equal(new[] { "Shop_Goods.cs", "ping" }, zip.Entries.Select(e => e.Name).OrderBy(n => n, StringComparer.Ordinal));
-            var content = new StreamReader(zip.GetEntry("Shop_Goods.cs").Open()).ReadToEnd();
-            Assert.Contains("public class Shop_Goods\r\n", content);
-            Assert.Contains("public int Id { get; set; }", content);
+            data = "{\"Id\":5}";
+            await client.GetStringAsync("/api/Shop/Goods");
+            using var shorter = new ZipArchive(await client.GetStreamAsync("/dowclass"));
+            var oneProperty = new StreamReader(shorter.GetEntry("Shop_Goods.cs").Open()).ReadToEnd();
+            Assert.Contains("public int Id { get; set; }", oneProperty);
+            Assert.DoesNotContain("Name", oneProperty);
         }
     }
 }
