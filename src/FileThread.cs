@@ -76,8 +76,11 @@ namespace QuasaRio.Utility
                             break;
                         }
                     }
-                    // If Read returns 0 at end of file before nTotalBytes is reached, readBytes
-                    // stops growing and the loop does not end.
+                    else
+                    {
+                        //文件比 nTotalBytes 短，读到末尾即结束
+                        break;
+                    }
                     readBytes += num2;
                 }
                 while (readBytes < this.nTotalBytes);

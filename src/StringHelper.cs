@@ -36,7 +36,7 @@ namespace QuasaRio.Utility
         /// <returns></returns>
         public static DateTime DateTimeMax(this DateTime dt)
         {
-            return DateTime.Parse(DateTimeToString(dt, "yyyy-MM-dd") + " 23:59:59");
+            return DateTime.Parse(dt.ToString("yyyy-MM-dd") + " 23:59:59");
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace QuasaRio.Utility
         /// <returns></returns>
         public static DateTime DateTimeMix(this DateTime dt)
         {
-            return DateTime.Parse(DateTimeToString(dt, "yyyy-MM-dd") + " 00:00:00");
+            return DateTime.Parse(dt.ToString("yyyy-MM-dd") + " 00:00:00");
         }
         #endregion
 
@@ -313,9 +313,9 @@ namespace QuasaRio.Utility
                     ss += 2;
                 else
                     ss += 1;
-                // The loop stops when the running count reaches length, so the kept text is always
-                // shorter than length. With length 5, "abcdef" gives "abcd" plus postfix.
-                if (ss >= length)
+                // The loop stops when the running count passes length, so the kept text is at most
+                // length. With length 5, "abcdef" gives "abcde" plus postfix.
+                if (ss > length)
                     break;
                 om.Append(str[i]);
             }
@@ -345,7 +345,7 @@ namespace QuasaRio.Utility
                     ss += 2;
                 else
                     ss += 1;
-                if (ss >= length)
+                if (ss > length)
                     break;
                 om.Append(str[i]);
             }
@@ -467,32 +467,32 @@ namespace QuasaRio.Utility
                 {
                     data.Value<string>("serial_white_logo")
                 }.ToJsonString("[]"),
-                waiguan = data.Value<JToken>("waiguan").Value<JArray>("img_list")?.Select(p => new
+                waiguan = data.Value<JToken>("waiguan")?.Value<JArray>("img_list")?.Select(p => new
                 {
                     name = "",
                     item = p.Value<string>("img_url")
                 }).ToJsonString("[]"),
-                zuoyi = data.Value<JToken>("zuoyi").Value<JArray>("img_list")?.Select(p => new
+                zuoyi = data.Value<JToken>("zuoyi")?.Value<JArray>("img_list")?.Select(p => new
                 {
                     name = "",
                     item = p.Value<string>("img_url")
                 }).ToJsonString("[]"),
-                xijie = data.Value<JToken>("xijie").Value<JArray>("img_list")?.Select(p => new
+                xijie = data.Value<JToken>("xijie")?.Value<JArray>("img_list")?.Select(p => new
                 {
                     name = "",
                     item = p.Value<string>("img_url")
                 }).ToJsonString("[]"),
-                yinqingdipan = data.Value<JToken>("yinqingdipan").Value<JArray>("img_list")?.Select(p => new
+                yinqingdipan = data.Value<JToken>("yinqingdipan")?.Value<JArray>("img_list")?.Select(p => new
                 {
                     name = "",
                     item = p.Value<string>("img_url")
                 }).ToJsonString("[]"),
-                neishi = data.Value<JToken>("neishi").Value<JArray>("img_list")?.Select(p => new
+                neishi = data.Value<JToken>("neishi")?.Value<JArray>("img_list")?.Select(p => new
                 {
                     name = "",
                     item = p.Value<string>("img_url")
                 }).ToJsonString("[]"),
-                tushuo = data.Value<JToken>("tushuo").Value<JArray>("img_list")?.Select(p => new {
+                tushuo = data.Value<JToken>("tushuo")?.Value<JArray>("img_list")?.Select(p => new {
                     name = "",
                     item = p.Value<string>("img_url")
                 }).ToJsonString("[]"),
@@ -532,7 +532,7 @@ namespace QuasaRio.Utility
             {
                 // The number is taken from just before 座. Example: "5座SUV" gives 5. With no match
                 // the result is 0.
-                int.TryParse((Regex.Match(value, @"\w+(座)")?.Value ?? "").Replace("座", ""), out int seat);
+                int.TryParse((Regex.Match(value, @"\d+(座)")?.Value ?? "").Replace("座", ""), out int seat);
                 return seat;
             }
             return 0;

@@ -284,9 +284,9 @@ namespace QuasaRio.Utility.Extensions
 
             if (tablesCount == 1)
             {
-                // The original table itself goes into the set, not a copy; a table that already
-                // belongs to another DataSet can't be added.
-                ds.Tables.Add(originalTab);
+                // The original table itself goes into the set; a table that already belongs to
+                // another DataSet can't be added, so a copy of it goes in instead.
+                ds.Tables.Add(originalTab.DataSet == null ? originalTab : originalTab.Copy());
             }
             else
             {

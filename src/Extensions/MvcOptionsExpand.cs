@@ -37,8 +37,8 @@ namespace QuasaRio.Utility.Extensions {
     public void Apply(ApplicationModel application) {
       //遍历控制器模型
       foreach (var controller in application.Controllers) {
-        // Compares case-insensitively; a controller type with no namespace throws on ToLower.
-        if (controller.ControllerType.Namespace.ToLower() == _controllerNamespace.ToLower()) {
+        // Compares case-insensitively; a controller type with no namespace matches no prefix.
+        if (controller.ControllerType.Namespace?.ToLower() == _controllerNamespace.ToLower()) {
           // Controllers without any route attribute first get "[controller]/[action]", so the
           // prefix step below covers them too.
           var matchedSelectors = controller.Selectors.Where(x => x.AttributeRouteModel == null).ToList();

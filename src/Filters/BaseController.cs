@@ -139,7 +139,7 @@ namespace QuasaRio.Utility.Filters
         {
             return new ResponseResult()
             {
-                msg = "操作成功",
+                msg = msg,
                 status = ResponseStatusEnum.操作成功,
                 data = ""
             };

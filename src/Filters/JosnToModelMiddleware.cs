@@ -49,8 +49,17 @@ namespace QuasaRio.Utility.Filters
 
             var responseBody = new MemoryStream();
             context.Response.Body = responseBody;
-            //调用后面的中间件
-            await next(context);
+            var copied = false;
+            //调用后面的中间件，出错时先还原应答流，外层的异常处理才能写出应答
+            try
+            {
+                await next(context);
+            }
+            catch (Exception)
+            {
+                context.Response.Body = originalBodyStream;
+                throw;
+            }
             try
             {
                 //只记录Json格式同时没有报错的结果
@@ -65,6 +74,7 @@ namespace QuasaRio.Utility.Filters
                     context.Response.Body.Seek(0, SeekOrigin.Begin);
                     string responseBodyContent = await GetResponse(context.Response);
                     context.Response.Body.Seek(0, SeekOrigin.Begin);
+                    copied = true;
                     await responseBody.CopyToAsync(originalBodyStream);
 
                     string ClassName = AppDomain.CurrentDomain.FriendlyName;
@@ -85,8 +95,16 @@ namespace QuasaRio.Utility.Filters
             }
             catch (Exception)
             {
-
-
+                //生成实体前出错时，仍把缓存的应答写给客户端
+                if (!copied)
+                {
+                    responseBody.Seek(0, SeekOrigin.Begin);
+                    await responseBody.CopyToAsync(originalBodyStream);
+                }
+            }
+            finally
+            {
+                context.Response.Body = originalBodyStream;
             }
 
         }

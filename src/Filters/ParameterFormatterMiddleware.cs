@@ -96,7 +96,7 @@ namespace QuasaRio.Utility.Filters
                 for (int i = 0; i < jsonModel.Count(); i++)
                 {
                     JToken item = jsonModel[i];
-                    var d = JosnToForm(item, keyName + item.Path);
+                    var d = JosnToForm(item, keyName + "[" + i + "]");
                     foreach (var item1 in d)
                     {
                         Args.Add(item1.Key, item1.Value);

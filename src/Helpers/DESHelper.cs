@@ -137,10 +137,11 @@ namespace QuasaRio.Utility.Helpers
             mydes.IV = GetLegalIV();
             ICryptoTransform decrypto = mydes.CreateDecryptor();
             CryptoStream cs = new CryptoStream(ms, decrypto, CryptoStreamMode.Read);
-            StreamReader sr = new StreamReader(cs);
-            string Value = sr.ReadToEnd();
-            sr.Close();
-            return Encoding.UTF8.GetBytes(Value);
+            //按字节读出，不经文本转换，非文本数据也能原样还原
+            MemoryStream output = new MemoryStream();
+            cs.CopyTo(output);
+            cs.Close();
+            return output.ToArray();
         }
 
         #endregion

@@ -181,7 +181,8 @@ namespace QuasaRio.Utility.Helpers
 
             if (tabNum == 1)
             {
-                dsNew.Tables.Add(originalTab);
+                //已属于其他DataSet的表不能再加入，改加它的副本
+                dsNew.Tables.Add(originalTab.DataSet == null ? originalTab : originalTab.Copy());
                 return dsNew;
             }
             else

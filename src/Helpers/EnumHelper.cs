@@ -109,9 +109,8 @@ namespace QuasaRio.Utility.Helpers
             {
                 dynamic json = new ExpandoObject();
                 json.Name = item;
-                // The cast to int assumes an int-sized underlying type. Enums backed by long or
-                // byte fail the unboxing cast.
-                json.Value = (int)Enum.Parse(t, item); ;
+                // Convert.ToInt32 takes any underlying type (byte, short, long, ...).
+                json.Value = Convert.ToInt32(Enum.Parse(t, item)); ;
                 json.Selected = false;
                 // The value match and the name match are independent, so an entry is marked when
                 // either one agrees.
@@ -170,11 +169,10 @@ namespace QuasaRio.Utility.Helpers
                 throw new Exception("只支持枚举类");
             }
             List<EnumDataSearchResponseModel> list = new List<EnumDataSearchResponseModel>();
-            // If several names share a number, GetName returns only one of them, so the same name
-            // can appear more than once.
-            foreach (var item in Enum.GetValues(enumType))
+            // Every name is listed, also names that share a number with another.
+            foreach (var name in Enum.GetNames(enumType))
             {
-                string name = Enum.GetName(enumType, item);
+                var item = Enum.Parse(enumType, name);
                 EnumDataSearchResponseModel model = new EnumDataSearchResponseModel
                 {
                     Value = Convert.ToInt32(item),

@@ -122,9 +122,8 @@ namespace QuasaRio.Utility.Helpers
             {
                 dynamic data = new System.Dynamic.ExpandoObject();
                 data.Name = item;
-                // Each name is parsed back to its value. A cast to int fails for enums whose
-                // underlying type is not int.
-                data.Value = (int)System.Enum.Parse(t, item);
+                // Each name is parsed back to its value, whatever the enum's underlying type.
+                data.Value = Convert.ToInt32(System.Enum.Parse(t, item));
                 data.Selected = false;
 
                 //SelectValue 默认选中
@@ -182,12 +181,12 @@ namespace QuasaRio.Utility.Helpers
             if (!enumType.IsEnum) { throw new Exception("只支持枚举类"); }
 
             List<EnumDataSearchResponseModel> datalist = new List<EnumDataSearchResponseModel>();
-            // The values come back sorted by unsigned magnitude, not in declaration order. When
-            // several names share a value, each copy gets the single name that GetName picks.
-            var eValues = Enum.GetValues(enumType);
-            foreach (var item in eValues)
+            // The names come back sorted by their value's unsigned magnitude, not in declaration
+            // order. Names that share a value are each listed.
+            var eNames = Enum.GetNames(enumType);
+            foreach (var name in eNames)
             {
-                var name = Enum.GetName(enumType, item);
+                var item = Enum.Parse(enumType, name);
                 // Convert.ToInt32 throws OverflowException for members of long or uint enums whose
                 // value falls outside the int range.
                 var m = new EnumDataSearchResponseModel()

@@ -29,24 +29,26 @@ namespace QuasaRio.Utility.Helpers
             {
                 package.Load(FileMemoryStream);
 
-                // An empty sheet has a null Dimension here, which throws; LoadExcel checks for
-                // that case.
+                // An empty sheet has a null Dimension and gives an empty table, as in LoadExcel.
                 ExcelWorksheet worksheet = package.Workbook.Worksheets[0];
                 dt.TableName = worksheet.Name;
+                if (worksheet.Dimension == null)
+                {
+                    return dt;
+                }
 
                 //添加表头
                 for (int i = 1; i <= worksheet.Dimension.Columns; i++)
                 {
-                    // A blank header cell has a null Value and throws, so that column is skipped
-                    // and every later value shifts onto the wrong column or fails.
+                    // A blank or repeated header cell makes Columns.Add throw; that column then gets
+                    // a generated name (Column1, ...), so later values stay on their own columns.
                     try
                     {
-                        // A repeated header text makes Columns.Add throw, so the duplicate column
-                        // is dropped too.
                         dt.Columns.Add(worksheet.Cells[1, i].Value.ToString());
                     }
                     catch (Exception)
                     {
+                        dt.Columns.Add();
                     }
                 }
 
@@ -60,8 +62,7 @@ namespace QuasaRio.Utility.Helpers
                     {
                         try
                         {
-                            // An index past the columns actually added, or a value the column
-                            // cannot take, throws and leaves that cell empty.
+                            // A value the column cannot take throws and leaves that cell empty.
                             dr[j - 1] = worksheet.Cells[r, j].Value;
                         }
                         catch (Exception)
@@ -153,6 +154,8 @@ namespace QuasaRio.Utility.Helpers
                             }
                             catch (Exception)
                             {
+                                //表头为空或重复时用默认列名，后面的列不错位
+                                dt.Columns.Add();
                             }
                         }
 
@@ -214,6 +217,8 @@ namespace QuasaRio.Utility.Helpers
                             }
                             catch (Exception)
                             {
+                                //表头为空或重复时用默认列名，后面的列不错位
+                                dt.Columns.Add();
                             }
                         }
 
@@ -241,9 +246,8 @@ namespace QuasaRio.Utility.Helpers
                                             {
                                                 var imageData = pic.Image.ImageBytes;
                                                 var fileExtension = GetFileExtension(imageData);
-                                                // If upload throws, the catch below leaves the whole
-                                                // cell empty, including URLs already uploaded for
-                                                // it.
+                                                // If upload throws, the error reaches the caller
+                                                // (see the catch below).
                                                 var url = upload(imageData, fileExtension);
                                                 imageUrl.Add(url);
                                             }
@@ -255,7 +259,8 @@ namespace QuasaRio.Utility.Helpers
                                         dr[j - 1] = worksheet.Cells[r, j].Value;
                                     }
                                 }
-                                catch (Exception)
+                                //有图片的单元格出错（如上传失败）时抛出，不静默丢掉图片
+                                catch (Exception) when (!worksheet.Drawings.Any(p => p.From.Row == r - 1 && p.From.Column == j - 1))
                                 {
                                 }
                             }

@@ -32,25 +32,26 @@ namespace QuasaRio.Utility.Helpers
                     var item = ((JArray)data.Value<JArray>("DataList")).FirstOrDefault();
                     if (item != null)
                     {
-                        jsonObj = (JObject)item;
+                        jsonObj = item as JObject;
                     }
                 }
                 else if (data.Type == JTokenType.Array)
                 {
-                    jsonObj = (JObject)((JArray)data).FirstOrDefault();
+                    jsonObj = ((JArray)data).FirstOrDefault() as JObject;
                 }
                 else
                 {
-                    jsonObj = (JObject)data;
+                    //data 为 null、字符串或数字时没有可用的实体，返回 null
+                    jsonObj = data as JObject;
                 }
             }
             else if (jt.Type == JTokenType.Array)
             {
-                jsonObj = (JObject)((JArray)jt).FirstOrDefault();
+                jsonObj = ((JArray)jt).FirstOrDefault() as JObject;
             }
             else
             {
-                jsonObj = (JObject)jt;
+                jsonObj = jt as JObject;
             }
 
             if (jsonObj != null)
@@ -85,13 +86,13 @@ namespace QuasaRio.Utility.Helpers
                 classProperty.Name = property.Name;
                 if (property.Value.Type == JTokenType.Object)
                 {
-                    // The nested class is named after the property name itself, so two properties
-                    // with the same name at different depths produce duplicate class names.
+                    // The nested class is named after the property name itself; a same-named class
+                    // with other properties gets a suffix when it is appended.
                     var files = GetClassFiles(classProperty.Name, namespaceName, (JObject)property.Value);
                     if (files != null && files.Count > 0)
                     {
+                        AppendFiles(classFiles, files);
                         classProperty.CustomerType = files.Last().FileName;
-                        classFiles.AddRange(files);
                     }
                 }
                 else if (property.Value.Type == JTokenType.Array)
@@ -101,15 +102,33 @@ namespace QuasaRio.Utility.Helpers
                     var files = GetClassFiles(classProperty.Name, namespaceName, property.Value.FirstOrDefault() as JObject);
                     if (files != null && files.Count > 0)
                     {
+                        AppendFiles(classFiles, files);
                         classProperty.CustomerType = files.Last().FileName;
-                        classFiles.AddRange(files);
                     }
+                }
+                else if (property.Value.Type == JTokenType.Integer && !int.TryParse(property.Value.ToString(), out _))
+                {
+                    //超出int范围的整数（如毫秒时间戳）生成long
+                    classProperty.CustomerType = "long";
                 }
                 classFile.Propertys.Add(classProperty);
             }
 
-            classFiles.Add(classFile);
+            classFile.Append(classFiles);
             return classFiles;
+        }
+
+        /// <summary>
+        /// 把嵌套类逐个并入列表，同名不同属性的类改名后，引用它的属性类型随之改名
+        /// </summary>
+        private static void AppendFiles(List<QuasaRio.Utility.Helpers.ClassFile> classFiles, List<QuasaRio.Utility.Helpers.ClassFile> files)
+        {
+            foreach (var file in files)
+            {
+                var name = file.FileName;
+                file.Append(classFiles);
+                files.ForEach(f => f.Propertys.FindAll(p => p.CustomerType == name).ForEach(p => p.CustomerType = file.FileName));
+            }
         }
 
         /// <summary>
@@ -167,34 +186,31 @@ namespace QuasaRio.Utility.Helpers
             var classFile = classFiles.FirstOrDefault(p => p.FileName == FileName);
             if (classFile != null)
             {
-                // A same-named class with a different property count is neither renamed nor added.
-                if (classFile.Propertys.Count == Propertys.Count)
+                // A same-named class whose property count, names or types differ is renamed with
+                // the first free suffix (Name_0, Name_1, ...) and added.
+                var change = classFile.Propertys.Count != Propertys.Count;
+                foreach (var item in Propertys)
                 {
-                    var change = false;
-                    foreach (var item in Propertys)
+                    if (!classFile.Propertys.Exists(p => p.Name == item.Name && p.Type == item.Type && p.CustomerType == item.CustomerType))
                     {
-                        if (!classFile.Propertys.Exists(p => p.Name == item.Name && p.Type == item.Type))
-                        {
-                            change = true;
-                            for (int i = 0; i < 100; i++)
-                            {
-                                // The suffix piles up on each try, so the second try gives
-                                // Name_0_1 rather than Name_1.
-                                FileName = FileName + "_" + i;
-                                if (classFiles.FirstOrDefault(f => f.FileName == FileName) == null)
-                                {
-                                    break;
-                                }
-                            }
+                        change = true;
+                        break;
+                    }
+                }
 
+                if (change)
+                {
+                    var name = FileName;
+                    for (int i = 0; i < 100; i++)
+                    {
+                        FileName = name + "_" + i;
+                        if (classFiles.FirstOrDefault(f => f.FileName == FileName) == null)
+                        {
                             break;
                         }
                     }
 
-                    if (change)
-                    {
-                        classFiles.Add(this);
-                    }
+                    classFiles.Add(this);
                 }
             }
             else
@@ -231,10 +247,9 @@ namespace QuasaRio.Utility.Helpers
                         break;
                     case JTokenType.Guid:
                         break;
-                    // Integer maps to int, so a sample value larger than int range would not fit
-                    // the generated property.
+                    // Integer maps to int, or to long when the sample value is beyond int range.
                     case JTokenType.Integer:
-                        type = "int";
+                        type = string.IsNullOrEmpty(CustomerType) ? "int" : CustomerType;
                         break;
                     case JTokenType.Float:
                         type = "decimal";

@@ -21,18 +21,19 @@ namespace QuasaRio.Utility.Helpers
                 byte[] rgbIV = Encoding.UTF8.GetBytes(strKey);
                 byte[] key = Encoding.UTF8.GetBytes(IV);
                 byte[] inputByteArray = Encoding.UTF8.GetBytes(EncryptString);
-                DESCryptoServiceProvider dCSP = new DESCryptoServiceProvider();
+                using DESCryptoServiceProvider dCSP = new DESCryptoServiceProvider();
                 dCSP.Mode = CipherMode.CBC;
                 dCSP.Padding = PaddingMode.PKCS7;
-                System.IO.MemoryStream mStream = new System.IO.MemoryStream();
-                CryptoStream cStream = new CryptoStream(mStream, dCSP.CreateEncryptor(rgbIV, key), CryptoStreamMode.Write);
+                using System.IO.MemoryStream mStream = new System.IO.MemoryStream();
+                using CryptoStream cStream = new CryptoStream(mStream, dCSP.CreateEncryptor(rgbIV, key), CryptoStreamMode.Write);
                 cStream.Write(inputByteArray, 0, inputByteArray.Length);
                 cStream.FlushFinalBlock();
                 return System.Web.HttpUtility.UrlEncode(Convert.ToBase64String(mStream.ToArray()), Encoding.UTF8);
             }
             catch
             {
-                return EncryptString;
+                //密钥不足32位或加密出错时抛出，不把明文当密文返回
+                throw;
             }
         }
 
@@ -48,18 +49,19 @@ namespace QuasaRio.Utility.Helpers
                 byte[] rgbIV = Encoding.UTF8.GetBytes(strKey);
                 byte[] key = Encoding.UTF8.GetBytes(IV);
                 byte[] inputByteArray = Convert.FromBase64String(DecryptString);
-                DESCryptoServiceProvider dCSP = new DESCryptoServiceProvider();
+                using DESCryptoServiceProvider dCSP = new DESCryptoServiceProvider();
                 dCSP.Mode = CipherMode.CBC;
                 dCSP.Padding = PaddingMode.PKCS7;
-                System.IO.MemoryStream mStream = new System.IO.MemoryStream();
-                CryptoStream cStream = new CryptoStream(mStream, dCSP.CreateDecryptor(rgbIV, key), CryptoStreamMode.Write);
+                using System.IO.MemoryStream mStream = new System.IO.MemoryStream();
+                using CryptoStream cStream = new CryptoStream(mStream, dCSP.CreateDecryptor(rgbIV, key), CryptoStreamMode.Write);
                 cStream.Write(inputByteArray, 0, inputByteArray.Length);
                 cStream.FlushFinalBlock();
                 return Encoding.UTF8.GetString(mStream.ToArray());
             }
             catch
             {
-                return DecryptString;
+                //密钥错误或密文无效时抛出，不把密文当明文返回
+                throw;
             }
         }
 

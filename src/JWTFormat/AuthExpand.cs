@@ -21,7 +21,7 @@ namespace QuasaRio.Utility.JWTFormat
                 new Claim("SourceKey",authInfo.SourceKey??""),
                 new Claim("ExpireDate",authInfo.ExpireDate.ToString("yyyy-MM-dd HH:mm:ss.fff")),
                 new Claim("Expand",expand),
-            }, "Basic", authInfo.UserRole.ToString(), authInfo.UserRole.ToString());
+            }, "Basic", "UserID", "UserRole");
             return new ClaimsPrincipal(identity);
         }
 
@@ -34,7 +34,7 @@ namespace QuasaRio.Utility.JWTFormat
                 int.TryParse(userIdStr, out userId);
                 if (userId <= 0)
                 {
-                    userIdStr = claimsPrincipal.Claims.FirstOrDefault(p => p.ValueType == "UserId")?.Value;
+                    userIdStr = claimsPrincipal.Claims.FirstOrDefault(p => p.Type == "UserId")?.Value;
                     int.TryParse(userIdStr, out userId);
                 }
 

@@ -4,15 +4,16 @@ using System.Text;
 using JWT;
 using JWT.Serializers;
 using JWT.Algorithms;
+using QuasaRio.Utility.Configuration;
 
 namespace QuasaRio.Utility.JWTFormat
 {
     public class BaseToken
     {
         /// <summary>
-        /// jwt 密钥
+        /// jwt 密钥，取自 appsettings.json 的 AppSettings:JwtSecretKey
         /// </summary>
-        public string JwtSecretKey = "<jwt-secret-key>";
+        public string JwtSecretKey = ConfigurationRead.GetAppSettings("AppSettings:JwtSecretKey");
 
         public AuthInfo? DecodeToken(string token)
         {
@@ -27,7 +28,7 @@ namespace QuasaRio.Utility.JWTFormat
                 try
                 {
                     var json = new JWT.JwtDecoder(new JWT.Serializers.JsonNetSerializer(), new JWT.JwtValidator(new JsonNetSerializer(), new JWT.UtcDateTimeProvider()), new JWT.JwtBase64UrlEncoder(), new JWT.Algorithms.HMACSHA256Algorithm())
-                        .DecodeToObject<AuthInfo>(token, System.Text.Encoding.Default.GetBytes("<jwt-fallback-secret-key>"), true);
+                        .DecodeToObject<AuthInfo>(token, System.Text.Encoding.Default.GetBytes(ConfigurationRead.GetAppSettings("AppSettings:JwtFallbackSecretKey")), true);
                     return json as AuthInfo;
                 }
                 catch (Exception e)

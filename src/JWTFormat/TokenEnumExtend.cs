@@ -30,9 +30,9 @@ namespace QuasaRio.Utility.JWTFormat
         {
             string Description = string.Empty;
             //通过反射获取枚举字段
-            PrefixAttribute[] attributes = (PrefixAttribute[])enumName.GetType().GetField(enumName.ToString()).GetCustomAttributes(typeof(PrefixAttribute), true);
-            //判断是否含有特性 
-            if (attributes.Length > 0)
+            PrefixAttribute[] attributes = (PrefixAttribute[])enumName.GetType().GetField(enumName.ToString())?.GetCustomAttributes(typeof(PrefixAttribute), true);
+            //判断是否含有特性（未定义的枚举值没有字段，返回空）
+            if (attributes?.Length > 0)
             {
                 Description = attributes[0].PrefixStr;
             }

@@ -120,18 +120,26 @@ namespace QuasaRio.Utility.Middleware
                )
             {
                 // Form starts as the raw collection and is replaced by the flat dictionary only
-                // when it has at least one field.
-                form = context.Request.Form;
-                var _form = new System.Collections.Generic.Dictionary<string, string>();
-                if (context.Request.Form != null)
+                // when it has at least one field. A form that can't be read (too large or
+                // malformed, often the original failure) is logged as null.
+                try
                 {
-                    foreach (var item in context.Request.Form)
+                    form = context.Request.Form;
+                    var _form = new System.Collections.Generic.Dictionary<string, string>();
+                    if (context.Request.Form != null)
                     {
-                        _form.Add(item.Key, item.Value.ToString());
+                        foreach (var item in context.Request.Form)
+                        {
+                            _form.Add(item.Key, item.Value.ToString());
+                        }
                     }
+                    if (_form.Count > 0)
+                        form = _form;
                 }
-                if (_form.Count > 0)
-                    form = _form;
+                catch (Exception)
+                {
+                    form = null;
+                }
             }
             //body
             if (context.Request.ContentType != null && context.Request.ContentType.ToLower().IndexOf("application/json", StringComparison.Ordinal) != -1)

@@ -7,6 +7,9 @@ namespace QuasaRio.Utility.WebApiAuthentication
     /// </summary>
     public class HeaderAuthenticationOptions : AuthenticationSchemeOptions
     {
-        public string HeaderTokenKey { set; get; }
+        /// <summary>
+        /// 存放token的Header名，默认 token
+        /// </summary>
+        public string HeaderTokenKey { set; get; } = "token";
     }
 }

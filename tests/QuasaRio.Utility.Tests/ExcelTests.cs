@@ -51,6 +51,27 @@ namespace QuasaRio.Utility.Tests
             Assert.Equal(new[] { ".png" }, uploaded);
             Assert.Equal("车", ds.Tables[1].Rows[0]["Name"]);
             Assert.Equal("[\"http://img/1.png\"]", ds.Tables[1].Rows[0]["Image"]);
+            await Assert.ThrowsAsync<IOException>(() => ExcelHelper.LoadExcel(ms, (bytes, ext) => throw new IOException("upload failed")));
+        }
+
+        [Fact]
+        public async Task BlankOrRepeatedHeader_KeepsLaterValuesOnTheirColumns()
+        {
+            using var ms = new MemoryStream();
+            using (var book = new XLWorkbook())
+            {
+                var sheet = book.AddWorksheet("表");
+                sheet.Cell(1, 1).Value = "Name";
+                sheet.Cell(1, 3).Value = "Name";
+                sheet.Cell(1, 4).Value = "Age";
+                for (var c = 1; c <= 4; c++) sheet.Cell(2, c).Value = "v" + c;
+                book.SaveAs(ms);
+            }
+            var expected = new object[] { "v1", "v2", "v3", "v4" };
+
+            Assert.Equal(expected, ExcelHelper.Read(ms).Rows[0].ItemArray);
+            Assert.Equal(expected, ExcelHelper.LoadExcel(ms).Tables[0].Rows[0].ItemArray);
+            Assert.Equal(expected, (await ExcelHelper.LoadExcel(ms, (bytes, ext) => "")).Tables[0].Rows[0].ItemArray);
         }
     }
 }

@@ -27,6 +27,8 @@ namespace QuasaRio.Utility.Tests
             Assert.Equal(JsonConvert.SerializeObject(info), JsonConvert.SerializeObject(new BaseToken().DecodeToken(token)));
             Assert.Null(new BaseToken().DecodeToken(token + "x"));
             Assert.Null(new BaseToken().DecodeToken(new BaseToken { JwtSecretKey = "other" }.EncryptToken(info)));
+            Assert.NotNull(new BaseToken { JwtSecretKey = "tests-jwt-secret" }.DecodeToken(token));
+            Assert.Null(new BaseToken().DecodeToken(new BaseToken { JwtSecretKey = "<jwt-fallback-secret-key>" }.EncryptToken(info)));
 
             var format = new AccessTokenFormat();
             var ticket = format.Unprotect(format.Protect(new AuthenticationTicket(info.ToIdentity(), "Bearer")));
@@ -140,6 +142,9 @@ namespace QuasaRio.Utility.Tests
             Assert.Equal("[{\"Id\":1,\"Count\":3,\"Paid\":null},{\"Id\":2,\"Count\":null,\"Paid\":null}]", JsonConvert.SerializeObject(counted));
             Assert.Equal(new[] { 10, 10, 5 }, DataTableExtension.SplitDataTable(Numbers(25), 10).Tables.Cast<DataTable>().Select(t => t.Rows.Count));
             Assert.Equal(new[] { 20, 21, 22, 23, 24 }, DataTableExtension.SplitDataTable(Numbers(25), 10).Tables[2].Rows.Cast<DataRow>().Select(r => (int)r["N"]));
+            var owned = new DataSet();
+            owned.Tables.Add(Numbers(2));
+            Assert.Equal(2, DataTableExtension.SplitDataTable(owned.Tables[0], 3).Tables[0].Rows.Count);
         }
 
         [Fact]
@@ -156,6 +161,7 @@ namespace QuasaRio.Utility.Tests
             Assert.Equal(new[] { 3, 3, 1 }, DataTableHelper.SplitDataTable(Numbers(7), 3).Tables.Cast<DataTable>().Select(t => t.Rows.Count));
             var single = Numbers(2);
             Assert.Same(single, DataTableHelper.SplitDataTable(single, 3).Tables[0]);
+            Assert.Equal(2, DataTableHelper.SplitDataTable(single, 3).Tables[0].Rows.Count);
         }
 
         public class Car
@@ -175,8 +181,8 @@ namespace QuasaRio.Utility.Tests
             Assert.Equal((2.35m, -2.35m, 5m), (2.345m.ToDecimalFor4to5(), "-2.345".ToDecimalFor4to5(), "abc".ToDecimalFor4to5(5)));
 
             Assert.Equal(("abc", "ab"), ("abcdef".SubString(3), "ab".SubString(3)));
-            Assert.Equal(("abcd...", "abc", "中文…"), ("abcdef".StrCut(5, "..."), "abc".StrCut(5, "..."), "中文字".StrCut(5, "…")));
-            Assert.Equal(("12~", ""), (((object)12345).StrCut(3, "~"), ((object)null).StrCut(3, "~")));
+            Assert.Equal(("abcde...", "abc", "中文…"), ("abcdef".StrCut(5, "..."), "abc".StrCut(5, "..."), "中文字".StrCut(5, "…")));
+            Assert.Equal(("123~", ""), (((object)12345).StrCut(3, "~"), ((object)null).StrCut(3, "~")));
             Assert.Equal(("abcd", ""), (" A-b#c,D|\" ".StringClear(), ((string)null).StringClear()));
 
             var xml = new Car { Name = "A", Seats = 5 }.XmlSerializer();
@@ -202,10 +208,13 @@ namespace QuasaRio.Utility.Tests
             Assert.Equal(("99", 315000m, 3, 8, 2024, 11, 1500, 5, 1), (car.Value<string>("carId"), car.Value<decimal>("carGuidePrice"), car.Value<int>("carLevel"), car.Value<int>("seriesId"), car.Value<int>("carYear"), car.Value<int>("classId"), car.Value<int>("ccLevel"), car.Value<int>("seatNumber"), car.Value<int>("new_energy_car_tag")));
             Assert.Equal("[{\"name\":\"基本信息\",\"item\":[{\"name\":\"发动机\",\"value\":\"2.0T 1.5L\"},{\"name\":\"车身级别\",\"value\":\"5座SUV\"}]}]", car.Value<string>("carInfo"));
             Assert.Equal(("[\"s.png\"]", "[{\"name\":\"\",\"item\":\"w.jpg\"}]"), (car.Value<string>("serialLogo"), car.Value<string>("tushuo")));
+            var partial = JObject.Parse(old);
+            partial.Remove("xijie");
+            Assert.Null(JObject.Parse(partial.ToString().CarInfoToJson(level, series, carClass)).Value<string>("xijie"));
 
             calls.Clear();
             var fresh = "{\"serialLevelName\":\"\",\"serialAutoTypeName\":\"MPV\",\"serialWhiteLogo\":\"s.png\",\"serialZhName\":\"Y\",\"brandZhName\":\"B\",\"corpZhName\":\"C\",\"serialGuidePriceRange\":\"10\",\"carYear\":\"new\",\"carId\":\"7\",\"carGuidePrice\":\"1\",\"carName\":\"Y\","
-                + "\"car_data\":[{\"name\":\"基本信息\",\"item\":[{\"name\":\"车身级别\",\"value\":\"7座MPV\"}]}],\"carNewEngineIsXinNengYuan\":0}";
+                + "\"car_data\":[{\"name\":\"基本信息\",\"item\":[{\"name\":\"车身级别\",\"value\":\"5门7座MPV\"}]}],\"carNewEngineIsXinNengYuan\":0}";
             car = JObject.Parse(fresh.NewCarInfoToJson(level, series, carClass));
 
             Assert.Equal(new[] { "level:MPV", "series:Y,B,C,10,3", "class:new,8" }, calls);
@@ -259,6 +268,8 @@ namespace QuasaRio.Utility.Tests
             Assert.NotEqual(encrypted, new DESHelper("other key", "other iv").Encrypt("中文abc"));
             var bytes = Encoding.UTF8.GetBytes("bytes 字节");
             Assert.Equal(bytes, des.Decrypt(des.Encrypt(bytes)));
+            var binary = new byte[] { 0, 0xFF, 0x80, 0xC3 };
+            Assert.Equal(binary, des.Decrypt(des.Encrypt(binary)));
             Assert.Equal("", des.Decrypt(""));
         }
 
@@ -269,6 +280,8 @@ namespace QuasaRio.Utility.Tests
             var encrypted = QuasaRioPaymentHelper.Encrypt("hello 中文", key);
             Assert.NotEqual("hello 中文", encrypted);
             Assert.Equal("hello 中文", QuasaRioPaymentHelper.Decode(encrypted, key));
+            Assert.ThrowsAny<ArgumentException>(() => QuasaRioPaymentHelper.Encrypt("hello", "short key"));
+            Assert.Throws<FormatException>(() => QuasaRioPaymentHelper.Decode("not base64", key));
 
             var expected = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("a=x&b=2&o={\"z\":1}&s=1&Key=K")));
             var values = new Dictionary<string, object> { { "b", 2 }, { "a", "x" }, { "Sign", "zz" }, { "n", null }, { "e", "" }, { "o", new { z = 1 } }, { "s", PayType.Cash + 1 } };
@@ -298,6 +311,9 @@ namespace QuasaRio.Utility.Tests
             Assert.All(blocks, b => Assert.Equal("data.bin", b.Name));
             Assert.Equal(new[] { 0, 0x2800, 0x5000 }, blocks.Select(b => b.Start));
             Assert.Equal(data, blocks.SelectMany(b => b.Data));
+
+            var past = new ManualResetEvent(false);
+            Assert.True(Task.Run(() => new FileThread(0x5000, 0x2800, path).UploadFile(past)).Wait(5000));
         }
 
         [Fact]
@@ -312,6 +328,12 @@ namespace QuasaRio.Utility.Tests
             Assert.Contains("public List<object> Tags { get; set; }", paged);
             Assert.Contains("public Shop Shop { get; set; }", paged);
             Assert.Contains("public bool Ok { get; set; }", paged);
+
+            Assert.Null(JsonToModel.JsonToClassContent("X", "N", "{\"data\":null}"));
+            var nested = JsonToModel.JsonToClassContent("R", "N", "{\"a\":{\"info\":{\"x\":1}},\"b\":{\"info\":{\"y\":\"s\"}},\"t\":1700000000000}");
+            Assert.Contains("public class info_0\r\n", nested);
+            Assert.Contains("public info_0 info { get; set; }", nested);
+            Assert.Contains("public long t { get; set; }", nested);
         }
 
         [Fact]

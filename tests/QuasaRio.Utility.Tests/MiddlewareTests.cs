@@ -19,6 +19,7 @@ namespace QuasaRio.Utility.Tests
             "/inner" => throw new Exception("outer", new BusinessException("inner", 403)),
             "/missing" => WriteStatus(ctx, 404, "not here"),
             "/ok" => ctx.Response.WriteAsync("fine"),
+            "/read" => ctx.Request.ReadFormAsync(),
             _ => throw new InvalidOperationException("boom")
         };
 
@@ -65,6 +66,12 @@ namespace QuasaRio.Utility.Tests
             Assert.Contains("\"query\":{\"x\":\"1\"}", log);
             Assert.Contains("\"bodyData\":\"{\\\"a\\\":1}\"", log);
             Assert.DoesNotContain("secret", log);
+
+            var malformed = new StringContent("x");
+            malformed.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("multipart/form-data");
+            var unreadable = await client.PostAsync("/read", malformed);
+            Assert.Equal("{\"status\":0,\"msg\":\"操作失败\",\"data\":{}}", await unreadable.Content.ReadAsStringAsync());
+            Assert.Contains("\"form\":null", logs.Errors.Last().Message);
         }
 
         public class LogWriter
@@ -140,9 +147,9 @@ namespace QuasaRio.Utility.Tests
                 app.Run(ctx => ctx.Response.WriteAsync(string.Join("&", ctx.Request.Form.Select(f => f.Key + "=" + f.Value))));
             });
 
-            var response = await client.PostAsync("/", Json("{\"a\":{\"b\":1,\"d\":[true]},\"c\":[2,{\"e\":\"x\"}]}"));
+            var response = await client.PostAsync("/", Json("{\"a\":{\"b\":1,\"d\":[true]},\"c\":[2,{\"e\":\"x\"}],\"f\":[[7]]}"));
 
-            Assert.Equal("a[b]=1&a[d][0]=True&c[0]=2&c[1][e]=x", await response.Content.ReadAsStringAsync());
+            Assert.Equal("a[b]=1&a[d][0]=True&c[0]=2&c[1][e]=x&f[0][0]=7", await response.Content.ReadAsStringAsync());
         }
 
         [Fact]
@@ -181,6 +188,9 @@ namespace QuasaRio.Utility.Tests
                 app.Run(ctx => { ctx.Response.ContentType = "application/json"; return ctx.Response.WriteAsync("{\"status\":1,\"data\":" + data + "}"); });
             });
 
+            File.WriteAllText(Path.Combine(dir, "ModelFile"), "");
+            Assert.Equal("{\"status\":1,\"data\":" + data + "}", await client.GetStringAsync("/api/Shop/Goods"));
+            File.Delete(Path.Combine(dir, "ModelFile"));
             Assert.Equal("{\"status\":1,\"data\":" + data + "}", await client.GetStringAsync("/api/Shop/Goods"));
             await client.GetStringAsync("/ping");
             using (var zip = new ZipArchive(await client.GetStreamAsync("/dowclass")))
@@ -197,6 +207,9 @@ namespace QuasaRio.Utility.Tests
             var oneProperty = new StreamReader(shorter.GetEntry("Shop_Goods.cs").Open()).ReadToEnd();
             Assert.Contains("public int Id { get; set; }", oneProperty);
             Assert.DoesNotContain("Name", oneProperty);
+
+            var failing = await TestApp.ClientAsync(app => { app.UseExceptionFormatter(); app.UseJsonToModel(); app.Run(Fail); });
+            Assert.Equal("{\"errData\":{\"code\":1},\"msg\":\"bad\"}", await (await failing.GetAsync("/business")).Content.ReadAsStringAsync());
         }
     }
 }

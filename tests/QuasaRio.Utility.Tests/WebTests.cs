@@ -71,6 +71,9 @@ namespace QuasaRio.Utility.Tests
         [HttpGet]
         public ResponseResult<string> Done() => CompletedResult;
 
+        [HttpGet]
+        public ResponseResult Saved() => "已保存";
+
         [AllowAnonymous]
         [HttpGet]
         public int Anonymous() => AutoUserID == 0 ? LoginUser.UserID : -1;
@@ -134,6 +137,7 @@ namespace QuasaRio.Utility.Tests
             Assert.Equal((7, (int)TokenEnum.主站), (me.data.UserID, me.data.Source));
             Assert.Equal("{\"status\":1,\"msg\":\"操作成功\",\"data\":{\"dataList\":[11,12],\"pageSize\":10,\"pageIndex\":2,\"total\":12}}", await client.GetStringAsync("/Account/Page"));
             Assert.Equal("{\"status\":1,\"msg\":\"操作成功\",\"data\":null}", await client.GetStringAsync("/Account/Done"));
+            Assert.Equal("{\"status\":1,\"msg\":\"已保存\",\"data\":\"\"}", await client.GetStringAsync("/Account/Saved"));
 
             client.DefaultRequestHeaders.Authorization = null;
             var ex = await Assert.ThrowsAsync<BusinessException>(() => client.GetAsync("/Account/Anonymous"));
@@ -143,11 +147,13 @@ namespace QuasaRio.Utility.Tests
         [Fact]
         public async Task HeaderAuthentication_SignsInAjaxRequestsWithGoodToken()
         {
-            var client = await TestApp.ClientAsync(app =>
+            Action<IApplicationBuilder> showUser = app =>
             {
                 app.UseAuthentication();
                 app.Run(ctx => ctx.Response.WriteAsync(ctx.User.ToAuthInfo().UserID.ToString()));
-            }, s => s.AddAuthentication("Bearer").AddHeader(o => o.HeaderTokenKey = "token"));
+            };
+            var client = await TestApp.ClientAsync(showUser, s => s.AddAuthentication("Bearer").AddHeader(o => o.HeaderTokenKey = "token"));
+            var byDefault = await TestApp.ClientAsync(showUser, s => s.AddAuthentication("Bearer").AddHeader());
             HttpRequestMessage Request(bool ajax, string token)
             {
                 var request = new HttpRequestMessage(HttpMethod.Get, "/");
@@ -158,6 +164,7 @@ namespace QuasaRio.Utility.Tests
 
             Assert.Equal("0", await (await client.SendAsync(Request(false, Token(7)))).Content.ReadAsStringAsync());
             Assert.Equal("7", await (await client.SendAsync(Request(true, Token(7)))).Content.ReadAsStringAsync());
+            Assert.Equal("7", await (await byDefault.SendAsync(Request(true, Token(7)))).Content.ReadAsStringAsync());
             var missing = await Assert.ThrowsAsync<BusinessException>(() => client.SendAsync(Request(true, null)));
             Assert.Equal(("请传入token", 2), (missing.Message, missing.StatusCode));
             var bad = await Assert.ThrowsAsync<BusinessException>(() => client.SendAsync(Request(true, Token(7) + "x")));

@@ -122,7 +122,7 @@ namespace QuasaRio.Utility.Extensions.RedisExtensions
                         json = JsonConvert.SerializeObject(result);
                         // Both null and a zero TimeSpan mean no expiry; a time of zero is never
                         // passed as an absolute expiry.
-                        if (time == null || time == default)
+                        if (time == null || time == TimeSpan.Zero)
                             distributedCache.SetString(key, json);
                         else
                             distributedCache.SetString(key, json, new DistributedCacheEntryOptions
@@ -188,7 +188,7 @@ namespace QuasaRio.Utility.Extensions.RedisExtensions
                     {
                         json = JsonConvert.SerializeObject(result);
                         // Null or zero time stores without expiry, as in the synchronous version.
-                        if (time == null || time == default)
+                        if (time == null || time == TimeSpan.Zero)
                             await distributedCache.SetStringAsync(key, json);
                         else
                             await distributedCache.SetStringAsync(key, json, new DistributedCacheEntryOptions
