@@ -11,9 +11,15 @@ namespace QuasaRio.Utility.JWTFormat
     public class BaseToken
     {
         /// <summary>
-        /// jwt 密钥，取自 appsettings.json 的 AppSettings:JwtSecretKey
+        /// appsettings.json 的 AppSettings:JwtSecretKey 与 AppSettings:JwtFallbackSecretKey，只在首次使用时读一次
         /// </summary>
-        public string JwtSecretKey = ConfigurationRead.GetAppSettings("AppSettings:JwtSecretKey");
+        private static readonly string SettingsSecretKey = ConfigurationRead.GetAppSettings("AppSettings:JwtSecretKey");
+        private static readonly string SettingsFallbackSecretKey = ConfigurationRead.GetAppSettings("AppSettings:JwtFallbackSecretKey");
+
+        /// <summary>
+        /// jwt 密钥，默认取自 appsettings.json 的 AppSettings:JwtSecretKey
+        /// </summary>
+        public string JwtSecretKey = SettingsSecretKey;
 
         public AuthInfo? DecodeToken(string token)
         {
@@ -28,7 +34,7 @@ namespace QuasaRio.Utility.JWTFormat
                 try
                 {
                     var json = new JWT.JwtDecoder(new JWT.Serializers.JsonNetSerializer(), new JWT.JwtValidator(new JsonNetSerializer(), new JWT.UtcDateTimeProvider()), new JWT.JwtBase64UrlEncoder(), new JWT.Algorithms.HMACSHA256Algorithm())
-                        .DecodeToObject<AuthInfo>(token, System.Text.Encoding.Default.GetBytes(ConfigurationRead.GetAppSettings("AppSettings:JwtFallbackSecretKey")), true);
+                        .DecodeToObject<AuthInfo>(token, System.Text.Encoding.Default.GetBytes(SettingsFallbackSecretKey), true);
                     return json as AuthInfo;
                 }
                 catch (Exception e)
