@@ -9,10 +9,10 @@ namespace QuasaRio.Utility
     {
         public void Apply(ControllerModel controller)
         {
-            var Type = controller.ControllerType;
-            var v = Type.Namespace.Split(new char[] { '.' }, StringSplitOptions.None);
+            var type = controller.ControllerType;
+            var segments = type.Namespace.Split(new char[] { '.' }, StringSplitOptions.None);
 
-            var nspace = v.Last();
+            var nspace = segments.Last();
             controller.ApiExplorer.GroupName = nspace;
         }
     }

@@ -38,7 +38,7 @@ namespace QuasaRio.Utility
         /// <param name="stateinfo">线程完成状态</param>
         public void UploadFile(object stateinfo)
         {
-            int num2;
+            int nBytes;
             using (FileStream stream = new FileStream(this.strFileName, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 string fileName = Path.GetFileName(this.strFileName);
@@ -48,15 +48,15 @@ namespace QuasaRio.Utility
                 string file_path = string.Empty;
                 do
                 {
-                    num2 = 0x2800;
+                    nBytes = 0x2800;
                     if (readBytes + 0x2800 > this.nTotalBytes)
                     {
-                        num2 = this.nTotalBytes - readBytes;
+                        nBytes = this.nTotalBytes - readBytes;
                     }
                     // Asks for at most 0x2800 bytes, or only what remains of the segment, so a
                     // read never runs past nTotalBytes into the next worker's range.
-                    num2 = stream.Read(buffer, 0, num2);
-                    if (num2 == 0x2800)
+                    nBytes = stream.Read(buffer, 0, nBytes);
+                    if (nBytes == 0x2800)
                     {
                         // The offset passed on is absolute in the file (nStartPos plus bytes read
                         // so far), so blocks can be placed regardless of which worker sent them.
@@ -65,12 +65,12 @@ namespace QuasaRio.Utility
                             break;
                         }
                     }
-                    else if (num2 > 0)
+                    else if (nBytes > 0)
                     {
                         // A short read gets its own exact-size array, so the callback can take the
                         // array length as the block length.
-                        byte[] lastbuffer = new byte[num2];
-                        Array.Copy(buffer, 0, lastbuffer, 0, num2);
+                        byte[] lastbuffer = new byte[nBytes];
+                        Array.Copy(buffer, 0, lastbuffer, 0, nBytes);
                         if (!UploadHandle(fileName, readBytes + this.nStartPos, lastbuffer, out file_path))
                         {
                             break;
@@ -81,7 +81,7 @@ namespace QuasaRio.Utility
                         //文件比 nTotalBytes 短，读到末尾即结束
                         break;
                     }
-                    readBytes += num2;
+                    readBytes += nBytes;
                 }
                 while (readBytes < this.nTotalBytes);
             }

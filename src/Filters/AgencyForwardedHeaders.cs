@@ -44,7 +44,7 @@ namespace QuasaRio.Utility.Filters
                 #region
                 if (options.RemoteIpAddressHeaderName.Exists(p => p.ToLower() == item.Key.ToLower()))
                 {
-                    ILogger<ForwardedHeadersMiddleware> _logger_t = (ILogger<ForwardedHeadersMiddleware>)context.RequestServices.GetService(typeof(ILogger<ForwardedHeadersMiddleware>));
+                    ILogger<ForwardedHeadersMiddleware> logger = (ILogger<ForwardedHeadersMiddleware>)context.RequestServices.GetService(typeof(ILogger<ForwardedHeadersMiddleware>));
                     try
                     {
                         var ipValue = item.Value.FirstOrDefault();
@@ -53,7 +53,7 @@ namespace QuasaRio.Utility.Filters
                     }
                     catch (Exception e)
                     {
-                        _logger_t?.LogError($"改写ip错误({ item.Value.FirstOrDefault()}>>{item.Value.ToString()}):{e.Message}", e);
+                        logger?.LogError($"改写ip错误({ item.Value.FirstOrDefault()}>>{item.Value.ToString()}):{e.Message}", e);
                     }
                 }
                 #endregion

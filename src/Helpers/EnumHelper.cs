@@ -44,15 +44,15 @@ namespace QuasaRio.Utility.Helpers
             // The namespace of the first type in the assembly is taken as the root namespace for
             // all enum lookups. The enum must therefore live under that namespace, in the optional
             // filefolder sub-namespace.
-            var dfdfd = ab.GetTypes().FirstOrDefault();
+            var firstType = ab.GetTypes().FirstOrDefault();
             string newfilestring = string.Empty;
             if (string.IsNullOrEmpty(filefolder))
             {
-                newfilestring = dfdfd.Namespace + "." + enumtypename;
+                newfilestring = firstType.Namespace + "." + enumtypename;
             }
             else
             {
-                newfilestring = dfdfd.Namespace + "." + filefolder + "." + enumtypename;
+                newfilestring = firstType.Namespace + "." + filefolder + "." + enumtypename;
             }
             // The lookup ignores case and returns null rather than throwing when no type matches.
             // A missing enum then surfaces from GetList as "无效的枚举类类名".
@@ -73,15 +73,15 @@ namespace QuasaRio.Utility.Helpers
             // Here EnumAssemblyName names the settings key, not the assembly. For example, passing
             // "OrderEnums" reads AppSettings:OrderEnums.
             Assembly ab = Assembly.LoadFile(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "//" + ConfigurationRead.GetAppSettings("AppSettings:" + EnumAssemblyName) + ".dll");
-            var dfdfd = ab.GetTypes().FirstOrDefault();
+            var firstType = ab.GetTypes().FirstOrDefault();
             string newfilestring = string.Empty;
             if (string.IsNullOrEmpty(filefolder))
             {
-                newfilestring = dfdfd.Namespace + "." + enumtypename;
+                newfilestring = firstType.Namespace + "." + enumtypename;
             }
             else
             {
-                newfilestring = dfdfd.Namespace + "." + filefolder + "." + enumtypename;
+                newfilestring = firstType.Namespace + "." + filefolder + "." + enumtypename;
             }
             return GetList(ab.GetType(newfilestring, false, true));
         }

@@ -18,14 +18,14 @@ namespace QuasaRio.Utility.Helpers
                 string IV = Key.Substring(0, 24); //IV向量，24位
                 string strKey = Key.Substring(24, 8); //加密暗号，8位
 
-                byte[] rgbIV = Encoding.UTF8.GetBytes(strKey);
-                byte[] key = Encoding.UTF8.GetBytes(IV);
+                byte[] rgbKey = Encoding.UTF8.GetBytes(strKey);
+                byte[] rgbIV = Encoding.UTF8.GetBytes(IV);
                 byte[] inputByteArray = Encoding.UTF8.GetBytes(EncryptString);
                 using DESCryptoServiceProvider dCSP = new DESCryptoServiceProvider();
                 dCSP.Mode = CipherMode.CBC;
                 dCSP.Padding = PaddingMode.PKCS7;
                 using System.IO.MemoryStream mStream = new System.IO.MemoryStream();
-                using CryptoStream cStream = new CryptoStream(mStream, dCSP.CreateEncryptor(rgbIV, key), CryptoStreamMode.Write);
+                using CryptoStream cStream = new CryptoStream(mStream, dCSP.CreateEncryptor(rgbKey, rgbIV), CryptoStreamMode.Write);
                 cStream.Write(inputByteArray, 0, inputByteArray.Length);
                 cStream.FlushFinalBlock();
                 return System.Web.HttpUtility.UrlEncode(Convert.ToBase64String(mStream.ToArray()), Encoding.UTF8);
@@ -46,14 +46,14 @@ namespace QuasaRio.Utility.Helpers
                 string IV = Key.Substring(0, 24); //IV向量，24位
                 string strKey = Key.Substring(24, 8); //加密暗号，8位
 
-                byte[] rgbIV = Encoding.UTF8.GetBytes(strKey);
-                byte[] key = Encoding.UTF8.GetBytes(IV);
+                byte[] rgbKey = Encoding.UTF8.GetBytes(strKey);
+                byte[] rgbIV = Encoding.UTF8.GetBytes(IV);
                 byte[] inputByteArray = Convert.FromBase64String(DecryptString);
                 using DESCryptoServiceProvider dCSP = new DESCryptoServiceProvider();
                 dCSP.Mode = CipherMode.CBC;
                 dCSP.Padding = PaddingMode.PKCS7;
                 using System.IO.MemoryStream mStream = new System.IO.MemoryStream();
-                using CryptoStream cStream = new CryptoStream(mStream, dCSP.CreateDecryptor(rgbIV, key), CryptoStreamMode.Write);
+                using CryptoStream cStream = new CryptoStream(mStream, dCSP.CreateDecryptor(rgbKey, rgbIV), CryptoStreamMode.Write);
                 cStream.Write(inputByteArray, 0, inputByteArray.Length);
                 cStream.FlushFinalBlock();
                 return Encoding.UTF8.GetString(mStream.ToArray());

@@ -12,16 +12,16 @@ namespace QuasaRio.Utility.WebApiAuthentication
 {
     public class HeaderAuthorizationHandler : AuthorizationHandler<HeaderAuthorizationRequirement>
     {
-        private IHttpContextAccessor httpContext;
+        private IHttpContextAccessor httpContextAccessor;
 
         public HeaderAuthorizationHandler(IHttpContextAccessor httpContextAccessor)
         {
-            httpContext = httpContextAccessor;
+            this.httpContextAccessor = httpContextAccessor;
         }
 
         protected override async Task HandleRequirementAsync(AuthorizationHandlerContext context, HeaderAuthorizationRequirement requirement)
         {
-            if (!httpContext.HttpContext.Request.Headers.ContainsKey("Authorization"))
+            if (!httpContextAccessor.HttpContext.Request.Headers.ContainsKey("Authorization"))
             {//非webapi请求
                 if (requirement.IsForce)
                 {//验证不通过
@@ -34,7 +34,7 @@ namespace QuasaRio.Utility.WebApiAuthentication
             }
             else
             {//是webapi请求
-                string token = httpContext.HttpContext.Request.Headers["Authorization"];
+                string token = httpContextAccessor.HttpContext.Request.Headers["Authorization"];
 
                 if (token.StartsWith("Bearer "))
                 {
@@ -56,7 +56,7 @@ namespace QuasaRio.Utility.WebApiAuthentication
                         ITokenSingleVerify singleVerify = null;
                         try
                         {
-                            singleVerify = httpContext.HttpContext.RequestServices.GetService<ITokenSingleVerify>();
+                            singleVerify = httpContextAccessor.HttpContext.RequestServices.GetService<ITokenSingleVerify>();
                         }
                         catch (Exception) { }
 

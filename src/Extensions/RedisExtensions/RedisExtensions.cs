@@ -46,7 +46,7 @@ public class RedisExtensions : IRedisExtensions
         // Taking the lock throws a 429 BusinessException before func runs, and disposal releases
         // it on return or exception. 30 * 60 seconds is 30 minutes; if func runs longer, the key
         // expires and another caller can take it. The lock key is not prefixed with InstanceName.
-        using (var redisLockTaky = new RedisLockTake(this.logger, this.redisDatabase, key, errMsg, timeOut))
+        using (var redisLockTake = new RedisLockTake(this.logger, this.redisDatabase, key, errMsg, timeOut))
         {
             return func.Invoke();
         }
@@ -64,7 +64,7 @@ public class RedisExtensions : IRedisExtensions
         , string errMsg = "访问过于频繁，请稍后重试"
         , int timeOut = 30 * 60)
     {
-        using (var redisLockTaky = new RedisLockTake(this.logger, this.redisDatabase, key, errMsg, timeOut))
+        using (var redisLockTake = new RedisLockTake(this.logger, this.redisDatabase, key, errMsg, timeOut))
         {
             func.Invoke();
         }
@@ -85,7 +85,7 @@ public class RedisExtensions : IRedisExtensions
     {
         // The using block spans the await, so the lock stays held until the returned task
         // completes.
-        using (var redisLockTaky = new RedisLockTake(this.logger, this.redisDatabase, key, errMsg, timeOut))
+        using (var redisLockTake = new RedisLockTake(this.logger, this.redisDatabase, key, errMsg, timeOut))
         {
             return await func.Invoke();
         }
@@ -103,7 +103,7 @@ public class RedisExtensions : IRedisExtensions
         , string errMsg = "访问过于频繁，请稍后重试"
         , int timeOut = 30 * 60)
     {
-        using (var redisLockTaky = new RedisLockTake(this.logger, this.redisDatabase, key, errMsg, timeOut))
+        using (var redisLockTake = new RedisLockTake(this.logger, this.redisDatabase, key, errMsg, timeOut))
         {
             await func.Invoke();
         }
