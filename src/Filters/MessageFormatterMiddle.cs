@@ -69,9 +69,9 @@ namespace QuasaRio.Utility.Filters
                         // Downstream code can still read the raw JSON from this stream, starting
                         // at position 0.
                         context.Request.Body = jsonStream;
-                        var jx = JosnToForm(JToken.Parse(json));
+                        var formValues = JosnToForm(JToken.Parse(json));
                         var formHttp = new Dictionary<string, Microsoft.Extensions.Primitives.StringValues>();
-                        foreach (var row in jx)
+                        foreach (var row in formValues)
                         {
                             formHttp.Add(row.Key, new Microsoft.Extensions.Primitives.StringValues(row.Value?.ToString()));
                         }
@@ -115,28 +115,23 @@ namespace QuasaRio.Utility.Filters
                         {
                             context.Response.StatusCode = 200;
                         }
-                        JToken tkey = null;
+                        JToken errorData = null;
                         try
                         {
                             // A body that parses as JSON becomes the result data and the message
                             // becomes a fixed text. Otherwise the raw text is the message and data
                             // stays null.
-                            tkey = JToken.Parse(json);
+                            errorData = JToken.Parse(json);
                             json = "发生错误";
                         }
                         catch (Exception) { 
-                            tkey = null;
+                            errorData = null;
                         }
                         
-                        var jkey = JsonConvert.SerializeObject(new
-                        {
-                            path = context.Request.Scheme + "://" + context.Request.Host.ToString() + context.Request.Path.Value,
-                            headers = context.Request.Headers
-                        });
                         // An empty, non-JSON body falls back to the system-error text.
                         json = string.IsNullOrEmpty(json) ? "系统异常" : json;
                         context.Response.ContentType = "application/json; charset=UTF-8";
-                        byte[] errorReponse = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(ReponseHelper.Create(tkey, (ResponseStatusEnum)code, json)));
+                        byte[] errorReponse = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(ReponseHelper.Create(errorData, (ResponseStatusEnum)code, json)));
                         // The body was replaced, so the length must match the new bytes and not
                         // what the next component wrote.
                         context.Response.ContentLength = errorReponse.Length;
@@ -196,7 +191,7 @@ namespace QuasaRio.Utility.Filters
             }
             // HEAD requests are never logged. Successful calls are logged only when
             // WriteNormalTake is set.
-            if ((messageFormatterOptions.WriteNormalTake || IsWriteLogs) && context.Request.Method.ToLower() != "" + "HEAD".ToLower() + "")
+            if ((messageFormatterOptions.WriteNormalTake || IsWriteLogs) && context.Request.Method.ToLower() != "head")
             {
 
                 try

@@ -29,7 +29,7 @@ namespace QuasaRio.Utility.Helpers
             {
                 if (data.Type == JTokenType.Object && data.Value<JToken>("DataList") != null)
                 {
-                    var item = ((JArray)data.Value<JArray>("DataList")).FirstOrDefault();
+                    var item = data.Value<JArray>("DataList").FirstOrDefault();
                     if (item != null)
                     {
                         jsonObj = item as JObject;

@@ -25,17 +25,17 @@ namespace QuasaRio.Utility.JWTFormat
         {
             try
             {
-                var json = new JWT.JwtDecoder(new JWT.Serializers.JsonNetSerializer(JsonSerializer.CreateDefault()), new JWT.JwtValidator(new JsonNetSerializer(), new JWT.UtcDateTimeProvider()), new JWT.JwtBase64UrlEncoder(), new JWT.Algorithms.HMACSHA256Algorithm())
+                var authInfo = new JWT.JwtDecoder(new JWT.Serializers.JsonNetSerializer(JsonSerializer.CreateDefault()), new JWT.JwtValidator(new JsonNetSerializer(), new JWT.UtcDateTimeProvider()), new JWT.JwtBase64UrlEncoder(), new JWT.Algorithms.HMACSHA256Algorithm())
                     .DecodeToObject<AuthInfo>(token, System.Text.Encoding.Default.GetBytes(JwtSecretKey), true);
-                return json as AuthInfo;
+                return authInfo;
             }
             catch (Exception ex)
             {
                 try
                 {
-                    var json = new JWT.JwtDecoder(new JWT.Serializers.JsonNetSerializer(), new JWT.JwtValidator(new JsonNetSerializer(), new JWT.UtcDateTimeProvider()), new JWT.JwtBase64UrlEncoder(), new JWT.Algorithms.HMACSHA256Algorithm())
+                    var authInfo = new JWT.JwtDecoder(new JWT.Serializers.JsonNetSerializer(), new JWT.JwtValidator(new JsonNetSerializer(), new JWT.UtcDateTimeProvider()), new JWT.JwtBase64UrlEncoder(), new JWT.Algorithms.HMACSHA256Algorithm())
                         .DecodeToObject<AuthInfo>(token, System.Text.Encoding.Default.GetBytes(SettingsFallbackSecretKey), true);
-                    return json as AuthInfo;
+                    return authInfo;
                 }
                 catch (Exception e)
                 {
