@@ -17,7 +17,7 @@ namespace QuasaRio.Utility.WebApiAuthentication
         /// <returns></returns>
         public static AuthenticationBuilder AddHeader(this AuthenticationBuilder builder)
         {
-            return builder.AddHeader("Bearer");
+            return builder.AddHeader(HeaderAuthenticationDefaults.AuthenticationSchema);
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace QuasaRio.Utility.WebApiAuthentication
         public static AuthenticationBuilder AddHeader(this AuthenticationBuilder builder,
             Action<HeaderAuthenticationOptions> configureOptions)
         {
-            return builder.AddHeader("Bearer", configureOptions);
+            return builder.AddHeader(HeaderAuthenticationDefaults.AuthenticationSchema, configureOptions);
         }
 
         /// <summary>
